@@ -484,7 +484,7 @@ public class Director : MonoBehaviour {
 		{
 			tPos = fork.transform.position;
 			tPos.y = forkPoints[0].position.y; //reset to spawn pos height
-			fork.Respawn(forkPoints[lastForkIndex].position, 5f, true);
+			fork.Respawn(tPos, 5f, true);
 		}
 		if (socketRef != null)
 		{

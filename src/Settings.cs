@@ -761,12 +761,16 @@ public class Settings : MonoBehaviour
 
     /// <summary>
     /// Each read counts down; when the countdown ends a new scheme is chosen that is always
-    /// different from the last one, provided there are at least two schemes.
+    /// different from the last one, provided there are at least two schemes. A location chosen in
+    /// the settings (forceSchemeID) is returned every time instead.
     /// </summary>
     public static ColorScheme randomScheme
     {
         get
         {
+            if (instance.forceSchemeID >= 0)
+                return instance.schemes[instance.lastScheme = instance.forceSchemeID];
+
             instance.changeSchemeIn--;
             if (instance.changeSchemeIn <= 0)
             {
