@@ -60,7 +60,6 @@ public static class Scene
         shot.rt1 = new RenderTexture(90, 160, 24) { name = "LevelShot" };
         shot.time1Min = 0.1f;
         shot.time1Max = 0.3f;
-        shot.levelText = Label(shotCam.transform, "ShotLevelTitle", "Level");
         shot.levelCounter = Label(shotCam.transform, "ShotLevelCounter", "");
 
         prefabs = BuildPrefabs();

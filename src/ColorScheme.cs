@@ -489,7 +489,7 @@ public class ColorScheme : MonoBehaviour
         {
             int lvl = Settings.level;
 
-            Text lvlText = levelCompleted.GetComponentInChildren<Text>();
+            Text lvlText = levelCompleted.GetComponentInChildren<Text>(true);
 
             lvlText.text = lvl.ToString();
 
