@@ -442,7 +442,7 @@ public static class Scene
         cs.settingsButtonGO = Press(ui, "Settings", "Settings", cs.OnSettings);
 
         BuildGalery(ui, cs);
-        BuildSettings(ui, cs, index);
+        BuildSettings(ui, cs, d, index);
 
         cs.ratePanel = Ui("RatePanel", ui, 600, 400, false);
         Label(cs.ratePanel.transform, "RateText", "Enjoying the game? Rate it!");
@@ -524,7 +524,7 @@ public static class Scene
         cs.galeryConfirmBtn = Press(cs.galery.transform, "GaleryConfirm", "OK", null).GetComponent<Button>();
     }
 
-    static void BuildSettings(Transform ui, ColorScheme cs, int index)
+    static void BuildSettings(Transform ui, ColorScheme cs, Director d, int index)
     {
         cs.settingsPanel = Ui("SettingsPanel", ui, 720, 1280, false);
         cs.settingsBackground = new[] { Picture(cs.settingsPanel.transform, "SettingsBackground", new Color(0, 0, 0, 0)).gameObject };
@@ -551,6 +551,7 @@ public static class Scene
         Press(window, "Leaderboard", "Leaderboard", cs.OnLB);
         Press(window, "RemoveAds", "Remove ads", cs.OnAds);
         Press(window, "RestorePurchases", "Restore purchases", cs.OnRestorePurchases);
+        Press(window, "Restart", "Restart", d.Restart);
         Press(window, "CloseSettings", "Close", cs.OnCloseSettings);
     }
 

@@ -119,6 +119,12 @@ public class ColorScheme : MonoBehaviour
         redDotScale = galeryRedDot.transform.localScale;
     }
 
+    // Schemes are destroyed only when the scene is loaded again, which must start it anew.
+    private void OnDestroy()
+    {
+        inited = false;
+    }
+
     void OnEnable()
     {
         SelectLamp(false);
