@@ -114,6 +114,9 @@ public static class Program
             float alpha = sprite == null ? 0 : sprite.color.a * sprite.material.color.a;
             if (sprite != null && sprite.enabled && alpha > 0.01f)
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "sprite {0} at {1} alpha {2:0.00}", go.name, go.transform.position, alpha));
+            Image image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.color.a > 0.01f)
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "image {0} alpha {1:0.00}", go.name, image.color.a));
             RawImage raw = go.GetComponent<RawImage>();
             if (raw != null && raw.enabled && raw.texture is RenderTexture)
             {

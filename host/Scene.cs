@@ -13,6 +13,7 @@ public static class Scene
     public static readonly string[] Locations = { "Attic", "Cellar", "Garden" };
 
     static readonly Color Off = new Color(0.08f, 0.08f, 0.1f);
+    static readonly Color[] Offs = { Off, new Color(0.05f, 0.08f, 0.12f), new Color(0.06f, 0.1f, 0.06f) };
     static readonly Color[][] Palettes =
     {
         new[] { new Color(0.9f, 0.6f, 0.3f), new Color(1f, 0.9f, 0.6f), new Color(0.8f, 0.5f, 0.2f) },
@@ -294,7 +295,7 @@ public static class Scene
         GameObject root = Go("Location " + Locations[index], null, index == 0);
         ColorScheme cs = root.AddComponent<ColorScheme>();
         Color[] palette = Palettes[index];
-        cs.backColorOff = Off;
+        cs.backColorOff = Offs[index];
         cs.backColorOn = palette[0];
         cs.fontColor = Color.white;
         cs.fogColorOn = palette[2];

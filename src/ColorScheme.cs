@@ -1088,11 +1088,11 @@ public class ColorScheme : MonoBehaviour
         if (cost != null)
         {
             cost.SetActive(true);
-            cost.GetComponentInChildren<Text>().text = Settings.instance.lampUnlockCost.ToString();
+            cost.GetComponentInChildren<Text>(true).text = Settings.instance.lampUnlockCost.ToString();
         }
 
         GetChild(select, "lock").SetActive(false);
-        GetChild(select, "text_cost").GetComponentInChildren<Text>().text = Settings.instance.lampUnlockSaleCost.ToString();
+        GetChild(select, "text_cost").GetComponentInChildren<Text>(true).text = Settings.instance.lampUnlockSaleCost.ToString();
 
         
         if (unselect != null)
@@ -1110,11 +1110,11 @@ public class ColorScheme : MonoBehaviour
             if (cost1 != null)
             {
                 cost1.SetActive(true);
-                cost1.GetComponentInChildren<Text>().text = Settings.instance.lampUnlockCost.ToString();
+                cost1.GetComponentInChildren<Text>(true).text = Settings.instance.lampUnlockCost.ToString();
             }
 
             GetChild(unselect, "lock").SetActive(false);
-            GetChild(unselect, "text_cost").GetComponentInChildren<Text>().text = Settings.instance.lampUnlockSaleCost.ToString();
+            GetChild(unselect, "text_cost").GetComponentInChildren<Text>(true).text = Settings.instance.lampUnlockSaleCost.ToString();
         }
 
         iTween.Stop(buyPanel, true);

@@ -98,9 +98,9 @@ public class ScrollRectSnapping : MonoBehaviour {
 	
 				Vector3 pos = elements[0].transform.position;
 
-				float distance = Vector3.Distance(pos, scrollRect.transform.position);
+				float distance = float.MaxValue;
 
-				for (int i = 1; i < elements.Length; i++) {
+				for (int i = 0; i < elements.Length; i++) {
 
 					pos = elements[i].transform.position;
 					float d = Vector3.Distance(pos, scrollRect.transform.position);

@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -26,10 +25,11 @@ public abstract class InScene : IDisposable
     protected InScene()
     {
         Promo.Start();
+        Promo.List = null;
         Console.SetOut(Out);
         Application.persistentDataPath = Player.NewData();
-        SetStatic(typeof(Settings).Assembly.GetType("Saves"), "table", new Hashtable());
-        SetStatic(typeof(PlayerPrefs), "values", null);
+        Set(typeof(Settings).Assembly.GetType("Saves"), "table", new Hashtable());
+        Set(typeof(PlayerPrefs), "values", null);
         Settings.coinsTutorialInProgress = false;
         Time.timeScale = 1f;
         UnityEngine.Random.seed = 7;
@@ -48,7 +48,18 @@ public abstract class InScene : IDisposable
 
     protected static GameObject Find(string name)
     {
-        return Engine.SceneObjects().Last(g => g.name == name);
+        return Engine.SceneObjects().First(g => g.name == name);
+    }
+
+    /// <summary>Runs frames until done holds (or the seconds of real time pass), for answers from the network.</summary>
+    protected static void Until(Func<bool> done, double seconds = 5)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!done() && DateTime.Now < end)
+        {
+            Frames(1);
+            Thread.Sleep(2);
+        }
     }
 
     /// <summary>A new object in the scene, switched off so its components wake only when it is switched on.</summary>
@@ -68,7 +79,11 @@ public abstract class InScene : IDisposable
         return f != null ? f.GetValue(o) : t.GetProperty(member, All).GetValue(o);
     }
 
-    protected static void SetStatic(Type t, string field, object value) { t.GetField(field, All).SetValue(null, value); }
+    protected static void Set(object target, string field, object value)
+    {
+        Type t = target as Type ?? target.GetType();
+        t.GetField(field, All).SetValue(target is Type ? null : target, value);
+    }
 
     protected static object Call(object target, string method, params object[] args)
     {
@@ -87,12 +102,13 @@ public abstract class InScene : IDisposable
 
     /// <summary>
     /// The cross-promo server: WWW's HttpClient reaches every URL through this local proxy. It
-    /// answers the promo list with List and any .png with a 1x1... PNG header, else 404.
+    /// answers any .png with a PNG header of Width x Height, else the promo list List (404 when null).
     /// </summary>
     protected static class Promo
     {
         public static string List;
-        public static int Width = 64, Height = 32;
+        public static int Served;
+        public const int Width = 64, Height = 32;
         static TcpListener listener;
 
         public static void Start()
@@ -109,17 +125,19 @@ public abstract class InScene : IDisposable
             while (true)
             {
                 using (TcpClient client = listener.AcceptTcpClient())
-                using (NetworkStream stream = client.GetStream())
-                {
-                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                    string request = reader.ReadLine() ?? "";
-                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                    byte[] body = request.Contains(".png") ? Png() : List == null ? null : Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(List)).ToArray();
-                    string head = body == null ? "HTTP/1.1 404 Not Found\r\nContent-Length: 0" : "HTTP/1.1 200 OK\r\nContent-Length: " + body.Length;
-                    byte[] bytes = Encoding.ASCII.GetBytes(head + "\r\nConnection: close\r\n\r\n");
-                    stream.Write(bytes, 0, bytes.Length);
-                    if (body != null) stream.Write(body, 0, body.Length);
-                }
+                    try
+                    {
+                        NetworkStream stream = client.GetStream();
+                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                        string request = reader.ReadLine() ?? "";
+                        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        byte[] body = request.Contains(".png") ? Png() : List == null ? null : Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(List)).ToArray();
+                        string head = body == null ? "HTTP/1.1 404 Not Found\r\nContent-Length: 0" : "HTTP/1.1 200 OK\r\nContent-Length: " + body.Length;
+                        stream.Write(Encoding.ASCII.GetBytes(head + "\r\nConnection: close\r\n\r\n"));
+                        if (body != null) stream.Write(body);
+                        Interlocked.Increment(ref Served);
+                    }
+                    catch (IOException) { }
             }
         }
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -30,6 +31,22 @@ public sealed class Player : IDisposable
         process.BeginOutputReadLine();
     }
 
+    /// <summary>A --data folder holding a save with these keys and values.</summary>
+    public static string Saved(params object[] pairs)
+    {
+        string dir = NewData();
+        System.Collections.Hashtable table = new System.Collections.Hashtable();
+        for (int i = 0; i < pairs.Length; i += 2) table[pairs[i]] = pairs[i + 1];
+        using (FileStream fs = File.Create(Path.Combine(dir, "gameinfo.dat"))) new BinaryFormatter().Serialize(fs, table);
+        return dir;
+    }
+
+    public System.Collections.Hashtable Save()
+    {
+        using (FileStream fs = File.OpenRead(Path.Combine(Data, "gameinfo.dat")))
+            return (System.Collections.Hashtable)new BinaryFormatter().Deserialize(fs);
+    }
+
     public static string NewData()
     {
         string dir = Path.Combine(Path.GetTempPath(), "lamp-tests", Guid.NewGuid().ToString("N"));
@@ -51,9 +68,9 @@ public sealed class Player : IDisposable
         List<string> shown = new List<string>();
         foreach (string line in lines.GetConsumingEnumerable())
         {
-            if (line == "--") return shown.ToArray();
+            if (line == "--") { if (File.Exists("/tmp/lamp-dump-on")) File.AppendAllText("/tmp/dump-" + Path.GetFileName(Data), string.Join("\n", shown) + "\n=====\n"); return shown.ToArray(); }
             if (line.StartsWith("text ") || line.StartsWith("sprite ") || line.StartsWith("camera ") || line.StartsWith("image ")) shown.Add(line);
-            else Log.Add(line);
+            else { Log.Add(line); if (File.Exists("/tmp/lamp-dump-on")) File.AppendAllText("/tmp/dump-" + Path.GetFileName(Data), line + "\n"); }
         }
         throw new Exception("the program ended: " + string.Join("\n", Log));
     }
@@ -84,17 +101,17 @@ public sealed class Player : IDisposable
     }
 
     /// <summary>
-    /// Taps each time a socket lines up under the hanging plug (or, with miss, taps at once),
-    /// until the level-completed banner shows or the time runs out. Returns what was shown last.
+    /// Taps each time a socket lines up under the hanging plug until the screen shows until (by
+    /// default the level-completed banner) or the time runs out. Returns what was shown last.
     /// </summary>
-    public string[] PlayLevel(double limit = 60)
+    public string[] PlayLevel(string until = "LEVEL COMPLETED", double limit = 60)
     {
         string[] shown = Show();
         for (double t = 0; t < limit; t += 0.02)
         {
             Wait(0.02);
             shown = Show();
-            if (Has(shown, "LEVEL COMPLETED")) return shown;
+            if (Has(shown, until)) return shown;
             if (LinedUp(shown)) Send("tap");
         }
         return shown;
