@@ -357,6 +357,9 @@ public class ColorScheme : MonoBehaviour
             {
                 Camera.main.backgroundColor = currentScheme.backColorOn;
                 currentScheme.lamp.Preturn();
+                // A rate prompt asked for on the old scheme is shown on the new one.
+                if (oldScheme.ratePanel.activeSelf)
+                    currentScheme.ShowRate();
             }
         }
 

@@ -1304,8 +1304,10 @@ public class Director : MonoBehaviour {
            return;
         }
         failed = true;
-        // Stops any further sockets from spawning after a timeout failure.
+        // Stops any further sockets from spawning after a timeout failure, until the next plug
+        // has arrived.
         sockets2Spawn = 0;
+        levelStarted = false;
 			
 		Settings.instance.StepCoinSocketCounter();
 		

@@ -68,9 +68,9 @@ public sealed class Player : IDisposable
         List<string> shown = new List<string>();
         foreach (string line in lines.GetConsumingEnumerable())
         {
-            if (line == "--") { if (File.Exists("/tmp/lamp-dump-on")) File.AppendAllText("/tmp/dump-" + Path.GetFileName(Data), string.Join("\n", shown) + "\n=====\n"); return shown.ToArray(); }
+            if (line == "--") return shown.ToArray();
             if (line.StartsWith("text ") || line.StartsWith("sprite ") || line.StartsWith("camera ") || line.StartsWith("image ")) shown.Add(line);
-            else { Log.Add(line); if (File.Exists("/tmp/lamp-dump-on")) File.AppendAllText("/tmp/dump-" + Path.GetFileName(Data), line + "\n"); }
+            else Log.Add(line);
         }
         throw new Exception("the program ended: " + string.Join("\n", Log));
     }

@@ -246,4 +246,17 @@ public class SceneJobsTests : InScene
         Wait(0.5f);
         Assert.DoesNotContain("[ads]", Logged());
     }
+
+    [Fact]
+    public void Job14_AnOwnedRemoveAdsProductAtStartHidesTheBanner()
+    {
+        Set(typeof(PlatformIAPManager), "IsInitialized", false);
+        AndroidInAppPurchaseManager.instance.inventory.MarkPurchased("remove_ads");
+        Engine.Load(Scene.Build);
+        Wait(0.2f);
+        Assert.Contains("[ads] hide banner", Logged());
+        Assert.True(Settings.adsDisabled);
+        PlatformAdsManager.This.ShowBanner();
+        Assert.DoesNotContain("[ads] show banner", Logged());
+    }
 }
