@@ -4,9 +4,10 @@ using Xunit;
 
 public class Jobs
 {
-    const string Title = "text Title: \"LIGHT ON\" alpha 1.00";
+    internal const string Title = "text Title: \"LIGHT ON\" alpha 1.00";
 
-    static Player Started(string data = null)
+    /// <summary>The program started on data, with the title shown.</summary>
+    internal static Player Started(string data = null)
     {
         Player p = new Player(data);
         p.Wait(3.5);

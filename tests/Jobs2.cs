@@ -4,14 +4,9 @@ using Xunit;
 
 public class Jobs2
 {
-    const string Title = "text Title: \"LIGHT ON\" alpha 1.00";
+    const string Title = Jobs.Title;
 
-    static Player Started(string data = null)
-    {
-        Player p = new Player(data);
-        p.Wait(3.5);
-        return p;
-    }
+    static Player Started(string data = null) { return Jobs.Started(data); }
 
     static Player Finished(string data = null)
     {
