@@ -229,7 +229,8 @@ public class Jobs
         }
     }
 
-    static void CentreAndTap(Player p, string box)
+    /// <summary>Taps a gallery poster or box twice: the first centres it, the second uses it.</summary>
+    internal static void CentreAndTap(Player p, string box)
     {
         p.Send("click " + box);
         p.Wait(1);

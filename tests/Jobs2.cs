@@ -23,10 +23,8 @@ public class Jobs2
         {
             p.Send("click Galery");
             p.Wait(0.5);
-            p.Send("click Poster Like");
+            Jobs.CentreAndTap(p, "Poster Like");
             p.Wait(1);
-            p.Send("click Poster Like");
-            p.Wait(1.5);
             string[] shown = p.Show();
             Assert.Contains("text BoardButton: \"Open\" alpha 1.00", shown);
             Assert.Equal(-1f, Player.Sprites(shown, "PostBox")[0][1], 2);
