@@ -280,6 +280,7 @@ public static class Scene
         go.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
         Socket s = go.AddComponent<Socket>();
         s.coinSocket = coin;
+        s.needToPlug = !coin;
         s.coinSocketCost = 10;
         s.maxSpeedFirstLevels = 2.2f;
         s.codirectionalTolerance = 0.3f;
@@ -412,7 +413,7 @@ public static class Scene
         d.coinsText = Label(d.coinsGroup.transform, "Coins", "");
         d.leaderboardShortcut = Press(ui, "LeaderboardShortcut", "Leaderboard", cs.OnLB);
         d.leaderboardShortcut.AddComponent<CanvasGroup>();
-        Text title = Label(ui, "Title", "LIGHT ON");
+        Text title = Label(ui, "Title", "Title");
         d.titleText = title.gameObject;
         Label(title.transform, "TapToPlay", "tap to play");
         Press(title.transform, "Play", null, cs.OnPlay);

@@ -359,7 +359,10 @@ public class ColorScheme : MonoBehaviour
                 currentScheme.lamp.Preturn();
                 // A rate prompt asked for on the old scheme is shown on the new one.
                 if (oldScheme.ratePanel.activeSelf)
+                {
+                    oldScheme.ratePanel.SetActive(false);
                     currentScheme.ShowRate();
+                }
             }
         }
 

@@ -100,12 +100,11 @@ class Saves {
 	// load
 	public static void Load() {
 		if (File.Exists(Application.persistentDataPath + "/gameinfo.dat")) {
-			FileStream fs = File.Open(Application.persistentDataPath + "/gameinfo.dat", FileMode.Open);
-			
-			BinaryFormatter bf = new BinaryFormatter();
-			bf.Binder = new SavesBinder();
-			table = bf.Deserialize(fs) as Hashtable;
-			fs.Close();
+			using (FileStream fs = File.Open(Application.persistentDataPath + "/gameinfo.dat", FileMode.Open)) {
+				BinaryFormatter bf = new BinaryFormatter();
+				bf.Binder = new SavesBinder();
+				table = bf.Deserialize(fs) as Hashtable;
+			}
 		}
 	}
 

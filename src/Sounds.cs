@@ -185,6 +185,7 @@ public class Sounds : MonoBehaviour
 
 	public static void PlayPlugMove()
 	{
+		Play(instance.src1, instance.plugMovement, false, instance.plugMovementSettings.volume, instance.plugMovementSettings.pitch);
 	}
 
 	public static void PlayPlug(bool coin, float pitch, bool delayed = false, float delay = 1f)

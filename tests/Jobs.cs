@@ -4,7 +4,7 @@ using Xunit;
 
 public class Jobs
 {
-    internal const string Title = "text Title: \"LIGHT ON\" alpha 1.00";
+    internal const string Title = "text Title: \"Title\" alpha 1.00";
 
     /// <summary>The program started on data, with the title shown.</summary>
     internal static Player Started(string data = null)
@@ -116,6 +116,13 @@ public class Jobs
             Assert.Equal(110, p.Save()["coins"]);
             Assert.Equal(true, p.Save()["coinstutordone"]);
         }
+        // Coin sockets are never required: let through, they don't fail the level.
+        using (Player p = Started(Player.Saved("actlvl", 14, "tutordone", true, "coinstutordone", true)))
+        {
+            p.Send("tap");
+            Assert.True(Player.Has(p.PlayLevel(coins: false), "LEVEL COMPLETED"));
+            Player.Clean(p.Quit());
+        }
     }
 
     // Plays from the title until the screen shows until, then taps once more at once: a miss.
@@ -168,7 +175,17 @@ public class Jobs
             p.Send("tap");
             p.Wait(0.3);
             Assert.False(Player.Has(p.Show(), "text LeaderboardShortcut"));
-            Player.Clean(p.Quit());
+            for (int miss = 0; miss < 3; miss++)
+            {
+                p.Send("tap");
+                p.Wait(1.2);
+                p.Send("tap");
+                p.Wait(0.6);
+            }
+            p.Wait(0.7);
+            string log = p.Quit();
+            Player.Clean(log);
+            Assert.Equal(2, log.Split('\n').Count(l => l == "[ads] show interstitial"));
         }
     }
 

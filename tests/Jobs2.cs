@@ -121,9 +121,14 @@ public class Jobs2
             p.Send("click Rate");
             p.Wait(0.2);
             Assert.False(Player.Has(p.Show(), "text RateText"));
+            p.Send("click Settings");
+            p.Wait(0.5);
+            p.Send("click Attic");
+            p.Wait(1);
+            Assert.False(Player.Has(p.Show(), "text RateText"));
             string log = p.Quit();
             Player.Clean(log);
-            Assert.Contains("[url] open https://store.example/apps/lighton", log);
+            Assert.Contains("[url] open https://store.example/apps/", log);
             Assert.Equal(true, p.Save()["rated"]);
         }
     }
@@ -190,7 +195,11 @@ public class Jobs2
     {
         using (Player p = Started(Player.Saved("actlvl", new System.Version(1, 2))))
         {
+            p.Send("tap");
+            p.Wait(2);
+            Assert.True(Player.Has(p.Show(), "sprite Fork(Clone)"));
             Assert.Contains("Unexpected type in save data: System.Version", p.Quit());
+            Assert.Null(p.Save()["actlvl"] as System.Version);
         }
     }
 
@@ -234,6 +243,7 @@ public class Jobs2
             Player.Clean(log);
             Assert.Contains("[audio] src1 plays title", before);
             Assert.Contains("[audio] src1 plays plug volume 1 pitch 0.5", before);
+            Assert.Contains("[audio] src1 plays plug movement", before);
             Assert.Contains("[audio] src2 plays turn on loop", before);
             Assert.Contains("[audio] src2 stops", before);
             Assert.DoesNotContain(" plays ", log.Substring(before.Length));

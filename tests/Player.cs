@@ -102,9 +102,10 @@ public sealed class Player : IDisposable
 
     /// <summary>
     /// Taps each time a socket lines up under the hanging plug until the screen shows until (by
-    /// default the level-completed banner) or the time runs out. Returns what was shown last.
+    /// default the level-completed banner) or the time runs out; coin sockets only when coins.
+    /// Returns what was shown last.
     /// </summary>
-    public string[] PlayLevel(string until = "LEVEL COMPLETED", double limit = 60)
+    public string[] PlayLevel(string until = "LEVEL COMPLETED", double limit = 60, bool coins = true)
     {
         string[] shown = Show();
         for (double t = 0; t < limit; t += 0.02)
@@ -112,19 +113,19 @@ public sealed class Player : IDisposable
             Wait(0.02);
             shown = Show();
             if (Has(shown, until)) return shown;
-            if (LinedUp(shown)) Send("tap");
+            if (LinedUp(shown, coins)) Send("tap");
         }
         return shown;
     }
 
     /// <summary>A socket will be under the plug once the plug has gone down (plugTime 0.15 s).</summary>
-    public static bool LinedUp(string[] shown)
+    public static bool LinedUp(string[] shown, bool coins)
     {
         List<float[]> fork = Sprites(shown, "Fork(Clone)");
         if (fork.Count == 0 || Math.Abs(fork[0][1] - 1f) > 0.01f) return false;
         float fx = fork[0][0];
         int way = fx < 0 ? 1 : -1;
-        foreach (float[] s in Sprites(shown, "Socket(Clone)").Concat(Sprites(shown, "CoinSocket(Clone)")))
+        foreach (float[] s in Sprites(shown, "Socket(Clone)").Concat(coins ? Sprites(shown, "CoinSocket(Clone)") : new List<float[]>()))
             if ((fx - s[0]) * way > 0 && Math.Abs(s[0] + way * 2.2f * 0.15f - fx) < 0.1f) return true;
         return false;
     }

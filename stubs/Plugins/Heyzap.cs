@@ -58,7 +58,12 @@ namespace Heyzap
 
 		public static void Fetch() => slot.Fetch(null);
 		public static bool IsAvailable() => slot.IsAvailable;
-		public static void Show() => slot.Show();
+		// The SDK keeps one interstitial ready: a shown one is replaced.
+		public static void Show()
+		{
+			if (slot.Show())
+				Fetch();
+		}
 	}
 
 	public static class HZVideoAd
