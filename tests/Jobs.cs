@@ -158,31 +158,26 @@ public class Jobs
     {
         using (Player p = Started(Player.Saved("actlvl", 2, "tutordone", true)))
         {
-            for (int miss = 0; miss < 3; miss++)
+            // Every third miss, twice: the ad shown is replaced by the next.
+            for (int round = 0; round < 2; round++)
             {
+                for (int miss = 0; miss < 3; miss++)
+                {
+                    p.Send("tap");
+                    p.Wait(1.2);
+                    p.Send("tap");
+                    p.Wait(0.6);
+                }
+                Assert.True(Player.Has(p.Show(), "image ScreenDim"));
+                p.Wait(0.7);
                 p.Send("tap");
-                p.Wait(1.2);
+                p.Wait(0.3);
+                Assert.True(Player.Has(p.Show(), "text LeaderboardShortcut"));
+                p.Wait(0.5);
                 p.Send("tap");
-                p.Wait(0.6);
+                p.Wait(0.3);
+                Assert.False(Player.Has(p.Show(), "text LeaderboardShortcut"));
             }
-            Assert.True(Player.Has(p.Show(), "image ScreenDim"));
-            p.Wait(0.7);
-            Assert.Contains("[ads] show interstitial", p.Logged);
-            p.Send("tap");
-            p.Wait(0.3);
-            Assert.True(Player.Has(p.Show(), "text LeaderboardShortcut"));
-            p.Wait(0.5);
-            p.Send("tap");
-            p.Wait(0.3);
-            Assert.False(Player.Has(p.Show(), "text LeaderboardShortcut"));
-            for (int miss = 0; miss < 3; miss++)
-            {
-                p.Send("tap");
-                p.Wait(1.2);
-                p.Send("tap");
-                p.Wait(0.6);
-            }
-            p.Wait(0.7);
             string log = p.Quit();
             Player.Clean(log);
             Assert.Equal(2, log.Split('\n').Count(l => l == "[ads] show interstitial"));
