@@ -23,12 +23,12 @@ public class AnimationActionPlayVFX : StateMachineBehaviour
             if (curTime < 1E-3f)
             {
                 curTime = -1;
+                Instantiate(vfxPrefab, vfxPrefabPosition, Quaternion.identity);
             }
         }
     }
     // OnStateExit is called when a transition ends and the state machine finishes evaluating this state
     override public void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        Instantiate(vfxPrefab, vfxPrefabPosition, Quaternion.identity);
     }
 }

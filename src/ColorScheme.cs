@@ -1028,13 +1028,13 @@ public class ColorScheme : MonoBehaviour
         if (!confirm)
             return;
 
-        // Both checks are independent. Confirming while both the gallery and buy panel are active
-        // runs both unlock paths.
+        // The gallery opens over the buy panel, so while both are active only the gallery's
+        // unlock runs.
         if (galery.activeSelf)
         {
             OnUnlockLampConfirmed(false);
         }
-        if (buyPanel.activeSelf)
+        else if (buyPanel.activeSelf)
         {
             OnBuyLampConfirmed();
         }
@@ -1574,8 +1574,7 @@ public class ColorScheme : MonoBehaviour
             PlatformAdsManager.This.ShowRewardedVideoAd(gameObject, "OnCoinVideoAds");
             Settings.instance.TryToLockInput(1f);
             StartCoroutine(EnableObj(galeryShowAdGO, 0.5f, false));
-            // Pauses the lamp's audio sources during the ad. OnCoinVideoAds resumes them only on
-            // success.
+            // Pauses the lamp's audio sources during the ad. OnCoinVideoAds resumes them.
             if (lamp.isTurnedOn)
             {
                 Sounds.instance.src2.Pause();
@@ -1601,12 +1600,12 @@ public class ColorScheme : MonoBehaviour
             galeryAdShowedGO.GetComponentInChildren<Text>().text = "+" + Settings.instance.videoCoinReward;
 
             Sounds.PlayPlug(true, 1f, true, coinAdSoundDelay);
-            if (lamp.isTurnedOn)
-            {
-                Sounds.instance.src2.Play();
-                Sounds.instance.src3.Play();
-            }
             PlatformAdsManager.This.ResetInterstitialCounter();
+        }
+        if (lamp.isTurnedOn)
+        {
+            Sounds.instance.src2.Play();
+            Sounds.instance.src3.Play();
         }
     }
     public void OnReviwe(bool mark)

@@ -58,6 +58,19 @@ public class PlatformAdsManager : MonoBehaviour
 		}
     };
 
+    /// <summary>
+    /// Registered on the plain video ad type, in InitAds: a closed video clears videoAdsPlaying
+    /// and reaches the listener as a shown one.
+    /// </summary>
+    HZVideoAd.AdDisplayListener hzPlainVideoListener = delegate(string adState, string adTag)
+    {
+		if(adState.Equals("hide"))
+		{
+			This.videoAdsPlaying = false;
+			This.videoAdsListener.SendMessage(This.videoAdsCallback, true);
+		}
+    };
+
 	[HideInInspector]
 	public bool videoAdsPlaying = false;
 
@@ -144,6 +157,7 @@ public class PlatformAdsManager : MonoBehaviour
 	{
 		yield return new WaitForSeconds(2);
 		HZIncentivizedAd.SetDisplayListener(hzVideoListener);
+		HZVideoAd.SetDisplayListener(hzPlainVideoListener);
 		videoAdsPlaying = false;
 		InterstitialAvailable(true);
 		RewardedVideoAdAvailable(true);

@@ -29,10 +29,11 @@ public class PlatformGameCenter : BaseIOSFeaturePreview
 
 	static bool IsInitialized = false;
 	void ActionConnectionResultReceived (GooglePlayConnectionResult result) {
+		GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
 		
 		AndroidMessage.Create("ActionConnectionResultReceived", result.code.ToString());
 		
-		if(IsInitialized == result.IsSuccess) 
+		if(IsInitialized && result.IsSuccess) 
 		{
 			return;
 		}

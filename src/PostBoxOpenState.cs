@@ -18,10 +18,6 @@ public class PostBoxOpenState : StateMachineBehaviour
         {
             listener.SendMessage("OnPostBoxOpened");
         }
-        if (go2Disable != null)
-        {
-            go2Disable.SetActive(false);
-        }
     }
 
     // OnStateUpdate is called on each Update frame between OnStateEnter and OnStateExit callbacks
@@ -33,6 +29,10 @@ public class PostBoxOpenState : StateMachineBehaviour
             if (curTime < 1E-4f)
             {
                 curTime = -1;
+                if (go2Disable != null)
+                {
+                    go2Disable.SetActive(false);
+                }
             }
         }      
     }

@@ -68,9 +68,8 @@ public class Screenshot : MonoBehaviour
 	{ 
 		get 
 		{ 
-			// The render texture is copied lazily on the first read after Take. dirty is cleared
-			// whether or not the camera has rendered, so read only after waiting the time Take
-			// returns.
+			// The render texture is copied lazily on the first read after the camera has rendered
+			// it; until then the previous capture is returned.
 			if (This.dirty) 
 			{
 				// ReadPixels reads from the active render texture, which stays set to rt1
@@ -107,7 +106,6 @@ public class Screenshot : MonoBehaviour
 	public static float Take(int level)
 	{
 		This.levelCounter.text = level.ToString();
-		This.dirty = true;
 		This.TakeImpl();
 		return This.time1Max;
 	}
@@ -126,6 +124,7 @@ public class Screenshot : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 		
 		camera.enabled = false;
+		dirty = true;
 	}
 	
 	IEnumerator TakeOne(float delay, RenderTexture texture)

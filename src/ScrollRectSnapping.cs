@@ -36,7 +36,7 @@ public class ScrollRectSnapping : MonoBehaviour {
 		yield return new WaitForFixedUpdate();
 
 		RectTransform firstElement = elements[0].GetComponent<RectTransform>();
-		RectTransform secondElement = elements[1].GetComponent<RectTransform>();
+		RectTransform secondElement = elements[elements.Length > 1 ? 1 : 0].GetComponent<RectTransform>();
 		RectTransform lastElement = elements[elements.Length-1].GetComponent<RectTransform>();
 		float elementSize = firstElement.rect.width;// required X size
 		float elementsDistance = Mathf.Abs(secondElement.localPosition.x-firstElement.localPosition.x);// horizontal distance between elements

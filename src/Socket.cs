@@ -59,15 +59,15 @@ public class Socket : MonoBehaviour
 			}
         }
 
-        gameObject.transform.position += (to - from).normalized * moveSpeed * Time.deltaTime;
+        gameObject.transform.position = Vector3.MoveTowards(gameObject.transform.position, to, moveSpeed * Time.deltaTime);
 
 		var sqrPos = (gameObject.transform.position - to).sqrMagnitude;
 
-		// On reaching the target, a socket that still has to be plugged fails the level; otherwise
-		// only this component is removed and the GameObject stays.
+		// On reaching the target, a socket still in play that has to be plugged fails the level;
+		// otherwise (a dismissed socket too) only this component is removed and the GameObject stays.
 		if (sqrPos < 0.00001f)
         {
-			if (needToPlug)
+			if (needToPlug && director.sockets.Contains(this))
                 director.OnFailed();
             else
                 OnFinish();			
@@ -85,6 +85,8 @@ public class Socket : MonoBehaviour
         if (director.level < director.firstLevelsCount + 1 && moveSpeed > maxSpeedFirstLevels)
             moveSpeed = maxSpeedFirstLevels;                
 
+        // The socket stays still at from until the extra delay has passed.
+        enabled = false;
         StartCoroutine(DelayedStart());
     }
 
@@ -93,6 +95,7 @@ public class Socket : MonoBehaviour
         yield return new WaitForSeconds(extraDelay);
 
         gameObject.transform.position = from;
+        enabled = true;
     }
 
     void OnFinish()

@@ -185,7 +185,7 @@ public class TelbetorCrossPromo : MonoBehaviour
             var i = 0;
             foreach (var item in promoRoot.GetComponentsInChildren<Image>())
             {
-                var tempColor = Mathf.Lerp(from, to*maxAlpha[i], value);
+                var tempColor = Mathf.Lerp(from*maxAlpha[i], to*maxAlpha[i], value);
                 var tempFinalColor = item.color;
                 tempFinalColor.a = tempColor;
                 item.color = tempFinalColor;
@@ -246,13 +246,17 @@ public class TelbetorCrossPromo : MonoBehaviour
                 {
                     gameData.link = child.InnerText;
                 }
-                data.Add(gameData);
             }
+            data.Add(gameData);
         }
     }
 
     public void OpenUrl()
     {
+        if (loadURLEnumerator != null)
+        {
+            StopCoroutine(loadURLEnumerator);
+        }
         loadURLEnumerator = StartCoroutine(OnpenURLCoroutine());
     }
 

@@ -121,6 +121,8 @@ public class Jobs
         {
             p.Send("tap");
             Assert.True(Player.Has(p.PlayLevel(coins: false), "LEVEL COMPLETED"));
+            // A coin socket let through stops at the end of the bar.
+            Assert.InRange(p.Farthest, 4.9f, 5f);
             Player.Clean(p.Quit());
         }
     }
@@ -263,6 +265,23 @@ public class Jobs
             p.Wait(1);
             Player.Clean(p.Quit());
             Assert.Equal(50, p.Save()["coins"]);
+            Assert.Equal(new[] { "Lamp Classic", "Lamp Gold" }, (string[])p.Save()["unlcklmps"]);
+        }
+        // The gallery opened over the lamp sale after a miss: only the gallery's unlock runs.
+        using (Player p = Started(Player.Saved("actlvl", 5, "tutordone", true, "coinstutordone", true, "coins", 400)))
+        {
+            p.Send("tap");
+            p.Wait(1.1);
+            p.Send("tap");
+            p.Wait(1.5);
+            Assert.True(Player.Has(p.Show(), "text text_cost"));
+            p.Send("click Galery");
+            p.Wait(0.5);
+            CentreAndTap(p, "Poster Gold");
+            p.Send("click ConfirmYes");
+            p.Wait(1);
+            Player.Clean(p.Quit());
+            Assert.Equal(200, p.Save()["coins"]);
             Assert.Equal(new[] { "Lamp Classic", "Lamp Gold" }, (string[])p.Save()["unlcklmps"]);
         }
     }

@@ -100,6 +100,9 @@ public sealed class Player : IDisposable
         return found;
     }
 
+    /// <summary>How far from the middle of the bar a socket has been seen while playing.</summary>
+    public float Farthest;
+
     /// <summary>
     /// Taps each time a socket lines up under the hanging plug until the screen shows until (by
     /// default the level-completed banner) or the time runs out; coin sockets only when coins.
@@ -112,6 +115,8 @@ public sealed class Player : IDisposable
         {
             Wait(0.02);
             shown = Show();
+            foreach (float[] s in Sprites(shown, "Socket(Clone)").Concat(Sprites(shown, "CoinSocket(Clone)")))
+                Farthest = Math.Max(Farthest, Math.Abs(s[0]));
             if (Has(shown, until)) return shown;
             if (LinedUp(shown, coins)) Send("tap");
         }

@@ -202,15 +202,21 @@ public class SceneJobsTests : InScene
         open.listener = l.gameObject;
         open.go2Disable = lid;
 
+        ColorScheme.currentScheme.unlockSceneGO.SetActive(true);
+
+        // The effect comes once its state has lasted vfxPrefabTime (0.5 s), not when it ends.
         animator.SetBool("start_b", true);
-        Wait(1f);
+        Wait(0.4f);
         Assert.Equal(0, Count("PostBoxVFX(Clone)"));
+        Wait(0.2f);
+        Assert.Equal(1, Count("PostBoxVFX(Clone)"));
         animator.SetBool("start_b", false);
         Assert.Equal(1, Count("PostBoxVFX(Clone)"));
 
         Assert.Empty(l.Got);
         animator.SetBool("open_b", true);
         Assert.Equal(new[] { "opened" }, l.Got);
+        Wait(0.6f);
         Assert.False(lid.activeSelf);
     }
 
@@ -228,6 +234,8 @@ public class SceneJobsTests : InScene
         ads.HideBanner();
         ads.ShowInterstitial();
         ads.ShowVideoAd(l.gameObject, "Rewarded");
+        Frames(1);
+        Assert.False(ads.videoAdsPlaying);
         ads.ShowRewardedVideoAd(l.gameObject, "Rewarded");
         Frames(1);
         string log = Logged();
@@ -235,7 +243,7 @@ public class SceneJobsTests : InScene
             Assert.Contains("[ads] " + shown + "\n", log);
         Assert.DoesNotContain(": none available", log);
         Assert.True(Settings.instance.inputLocked);
-        Assert.Equal(new[] { "rewarded True" }, l.Got);
+        Assert.Equal(new[] { "rewarded True", "rewarded True" }, l.Got);
 
         Settings.adsDisabled = true;
         Out.GetStringBuilder().Clear();

@@ -68,11 +68,25 @@ namespace Heyzap
 
 	public static class HZVideoAd
 	{
+		public delegate void AdDisplayListener(string adState, string adTag);
+
 		static readonly AdSlot slot = new AdSlot("video");
+		static AdDisplayListener listener;
+
+		public static void SetDisplayListener(AdDisplayListener displayListener)
+		{
+			listener = displayListener;
+		}
 
 		public static void Fetch() => slot.Fetch(null);
 		public static bool IsAvailable() => slot.IsAvailable;
-		public static void Show() => slot.Show();
+
+		// The video plays through and is closed ("hide") on the next frame.
+		public static void Show()
+		{
+			if (slot.Show())
+				Engine.Later(() => listener?.Invoke("hide", "default"));
+		}
 	}
 
 	public static class HZIncentivizedAd
