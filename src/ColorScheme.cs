@@ -172,7 +172,7 @@ public class ColorScheme : MonoBehaviour
     IEnumerator SpawnObj(GameObject obj, Vector3 position, Quaternion rotation, float delay, bool autoDestroy = false, float autoDestroyTime = 5f)
     {
         yield return new WaitForSeconds(delay);
-        GameObject go = Instantiate(obj, position, rotation) as GameObject;
+        GameObject go = Instantiate(obj, position, rotation);
 
         if (autoDestroy)
         {
@@ -1330,7 +1330,7 @@ public class ColorScheme : MonoBehaviour
     {
         Sounds.PlayBoxPulse();
 
-        GameObject go = Instantiate(boxPulseVFXPrefab, boxPulseVFXTag.transform.position, Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(boxPulseVFXPrefab, boxPulseVFXTag.transform.position, Quaternion.identity);
         Destroy(go, 5f);
     }
 

@@ -565,12 +565,12 @@ public class Director : MonoBehaviour {
 		GameObject socketObj = null;
 		if (Settings.instance.TryToSpawnCoinSocket(this) == false)
 		{
-			socketObj = (GameObject)Instantiate(socketPrefab);
+			socketObj = Instantiate(socketPrefab);
 			Settings.instance.StepCoinSocketCounter();
 		}
 		else
 		{
-			socketObj = (GameObject)Instantiate(coinSocketPrefab);
+			socketObj = Instantiate(coinSocketPrefab);
 			// A coin socket does not count toward the level's hits, so one more regular socket is
 			// queued to make up for it.
 			sockets2Spawn++;
@@ -693,7 +693,7 @@ public class Director : MonoBehaviour {
 			lastForkIndex = forceForkIndex;
 		}
 		
-		GameObject forkObj = (GameObject)Instantiate(forkPrefab);
+		GameObject forkObj = Instantiate(forkPrefab);
 		fork = forkObj.GetComponent<Fork>();
 		
 		if (wave)
@@ -1030,9 +1030,9 @@ public class Director : MonoBehaviour {
 							// Pitch falls from 1.1 toward 0.5 as the remaining hits drop. For
 							// example, with 3 of 4 hits left, the value is lerp(1.1, 0.5, 0.75) =
 							// 0.65.
-							float pitch = Mathf.Lerp(1.1f, 0.5f, (float)currentLevel / (float)level);
+							float pitch = Mathf.Lerp(1.1f, 0.5f, (float)currentLevel / level);
 							Sounds.PlayPlug(s.coinSocket, pitch, false, 1.0f);
-                            ColorScheme.OnPlug(1f - ((float)currentLevel / (float)level));
+                            ColorScheme.OnPlug(1f - ((float)currentLevel / level));
 
 							if (s.coinSocket && !Settings.coinsTutorialCompleted)
 							{
@@ -1218,7 +1218,7 @@ public class Director : MonoBehaviour {
 
 			if (plugSocket.coinSocket)
 			{
-				GameObject go = Instantiate(coinSocketVFXPrefab, plugSocket.gameObject.transform.position, Quaternion.identity) as GameObject;
+				GameObject go = Instantiate(coinSocketVFXPrefab, plugSocket.gameObject.transform.position, Quaternion.identity);
 				Settings.coins += plugSocket.coinSocketCost;
 				coinsText.text = Settings.coins.ToString();
 				Destroy(go, 5f);

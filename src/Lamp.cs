@@ -305,12 +305,12 @@ public class Lamp : MonoBehaviour {
         StartCoroutine(StartAnimation(delay));
 
         // Subtracting Vector3.forward moves the effect one unit toward a camera looking down +z.
-        spawnedFx = Instantiate(fx, fxTag.position - Vector3.forward, Quaternion.identity) as GameObject;
+        spawnedFx = Instantiate(fx, fxTag.position - Vector3.forward, Quaternion.identity);
         
         if (fxScreenshot.Length > 0)
         {
             // Random.Range with ints excludes the upper bound, so the index stays in range.
-            spawnedFx2 = Instantiate(fxScreenshot[Random.Range(0, fxScreenshot.Length)], fxTag.position - Vector3.forward, Quaternion.identity) as GameObject;
+            spawnedFx2 = Instantiate(fxScreenshot[Random.Range(0, fxScreenshot.Length)], fxTag.position - Vector3.forward, Quaternion.identity);
         }
     }
 

@@ -52,7 +52,7 @@ public class MoveTween : MonoBehaviour
 
 				if (tweenEndVFX != null)
 				{
-					GameObject vfx = Instantiate(tweenEndVFX, tweenEndVFXPos.position, Quaternion.identity) as GameObject;
+					GameObject vfx = Instantiate(tweenEndVFX, tweenEndVFXPos.position, Quaternion.identity);
 					// Spawned effects are destroyed after 5 seconds.
 					Destroy(vfx, 5f);
 				}
@@ -68,7 +68,7 @@ public class MoveTween : MonoBehaviour
 				
 				if (tweenEndVFX2 != null)
 				{
-					GameObject vfx = Instantiate(tweenEndVFX2, tweenEndVFX2Pos.position, Quaternion.identity) as GameObject;
+					GameObject vfx = Instantiate(tweenEndVFX2, tweenEndVFX2Pos.position, Quaternion.identity);
 					Destroy(vfx, 5f);
 				}
 			}
