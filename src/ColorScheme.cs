@@ -102,7 +102,7 @@ public class ColorScheme : MonoBehaviour
 
     bool allowUnlockPostBox = false;
     GameObject unlockedLampPoster = null;
-    int settingsButtonHierarchyID = 0;
+    int shareButtonHierarchyID = 0;
 
     int firstID = 0;
     int secondID = 0;
@@ -129,9 +129,7 @@ public class ColorScheme : MonoBehaviour
     {
         SelectLamp(false);
 
-        // The sibling index is read from shareButtonGO and stored in a field named for the
-        // settings button.
-        settingsButtonHierarchyID = shareButtonGO.transform.GetSiblingIndex();
+        shareButtonHierarchyID = shareButtonGO.transform.GetSiblingIndex();
         
         sockedBGNormalSprite = socketBackgroundRender.sprite;
 

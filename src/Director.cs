@@ -1133,13 +1133,13 @@ public class Director : MonoBehaviour {
     {
 		Init (true);
 		StartCoroutine(DismissSocket(false, 0f, false));
-		iTween[] tweenRight = leftFog.GetComponents<iTween>();
-		foreach (iTween tween in tweenRight)
+		iTween[] fogTweens = leftFog.GetComponents<iTween>();
+		foreach (iTween tween in fogTweens)
 		{
 			Destroy(tween);
 		}
-		tweenRight = rightFog.GetComponents<iTween>();
-		foreach (iTween tween in tweenRight)
+		fogTweens = rightFog.GetComponents<iTween>();
+		foreach (iTween tween in fogTweens)
 		{
 			Destroy(tween);
 		}
@@ -1188,13 +1188,13 @@ public class Director : MonoBehaviour {
 			
 			ColorScheme.TurnOn();
 			Sounds.PlayTurnedOn();
-			iTween[] tweenRight = leftFog.GetComponents<iTween>();
-			foreach (iTween tween in tweenRight)
+			iTween[] fogTweens = leftFog.GetComponents<iTween>();
+			foreach (iTween tween in fogTweens)
 			{
 				Destroy(tween);
 			}
-			tweenRight = rightFog.GetComponents<iTween>();
-			foreach (iTween tween in tweenRight)
+			fogTweens = rightFog.GetComponents<iTween>();
+			foreach (iTween tween in fogTweens)
 			{
 				Destroy(tween);
 			}

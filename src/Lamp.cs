@@ -137,9 +137,9 @@ public class Lamp : MonoBehaviour {
 
     void OnFollowComplete()
     {
-        float time = Random.Range(rotateReturnTimeMinDelay, rotateReturnTimeMaxDelay);
-        float delay = Random.Range(rotateReturnTimeMin, rotateReturnTimeMax);
-        iTween.RotateTo(lampAll, iTween.Hash("z", 0f, "time", delay, "easetype", rotateReturnEaseType, "delay", time));
+        float delay = Random.Range(rotateReturnTimeMinDelay, rotateReturnTimeMaxDelay);
+        float time = Random.Range(rotateReturnTimeMin, rotateReturnTimeMax);
+        iTween.RotateTo(lampAll, iTween.Hash("z", 0f, "time", time, "easetype", rotateReturnEaseType, "delay", delay));
     }
 
     /// <summary>

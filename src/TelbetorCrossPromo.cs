@@ -185,10 +185,10 @@ public class TelbetorCrossPromo : MonoBehaviour
             var i = 0;
             foreach (var item in promoRoot.GetComponentsInChildren<Image>())
             {
-                var tempColor = Mathf.Lerp(from*maxAlpha[i], to*maxAlpha[i], value);
-                var tempFinalColor = item.color;
-                tempFinalColor.a = tempColor;
-                item.color = tempFinalColor;
+                var alpha = Mathf.Lerp(from*maxAlpha[i], to*maxAlpha[i], value);
+                var color = item.color;
+                color.a = alpha;
+                item.color = color;
                 i++;
             }
             if (curAppearTime < 0.0001f)
