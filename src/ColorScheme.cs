@@ -809,8 +809,8 @@ public class ColorScheme : MonoBehaviour
     /// </summary>
     public void OnUnlockLampConfirmed(bool free)
     {
-        ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
-        Lamp lamp = Settings.GetLampByPoster(scrolSnap.selectedObject.name);
+        ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+        Lamp lamp = Settings.GetLampByPoster(scrollSnap.selectedObject.name);
 
         Settings.selectedLamp = lamp.gameObject.name;
         unlockedLampPoster = lamp.poster;
@@ -854,8 +854,8 @@ public class ColorScheme : MonoBehaviour
 
     public void OnApplyLamp()
     {
-        ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
-        Lamp lamp = Settings.GetLampByPoster(scrolSnap.selectedObject.name);
+        ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+        Lamp lamp = Settings.GetLampByPoster(scrollSnap.selectedObject.name);
 
         // cont is true when the lamp chosen is already the selected one. In that case only the
         // gallery is closed.
@@ -1580,11 +1580,11 @@ public class ColorScheme : MonoBehaviour
             }
         }
     }
-    IEnumerator AddCoinsDelayed(float delay, int conins)
+    IEnumerator AddCoinsDelayed(float delay, int coins)
     {
         yield return new WaitForSeconds(delay);
 
-        Settings.coins += conins;
+        Settings.coins += coins;
 
         director.ShakeCoins();
     }
@@ -1762,17 +1762,17 @@ public class ColorScheme : MonoBehaviour
 
             HorizontalLayoutGroup layout = galeryPanel.GetComponentInChildren<HorizontalLayoutGroup>();
 
-            List<GameObject> chlids = new List<GameObject>(layout.transform.childCount);
+            List<GameObject> children = new List<GameObject>(layout.transform.childCount);
 
             for (int i = 0; i < layout.transform.childCount; i++)
-                chlids.Add(layout.transform.GetChild(i).gameObject);
+                children.Add(layout.transform.GetChild(i).gameObject);
 
             // Detaches the children first so the layout is empty right away. Destroy only takes
             // effect at the end of the frame. Posters are rebuilt in OnGaleyAppears once the panel
             // has scaled in.
             layout.transform.DetachChildren();
 
-            foreach (GameObject go in chlids)
+            foreach (GameObject go in children)
                 Destroy(go);
 
             foreach (GameObject go in galeryBackground)
@@ -1873,10 +1873,10 @@ public class ColorScheme : MonoBehaviour
     {
         Sounds.PlayMoveClick();
 
-        ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+        ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
 
         // The confirm button is disabled on the last item in the scroll.
-        galeryConfirmBtn.enabled = scrolSnap.selected < scrolSnap.count - 1;
+        galeryConfirmBtn.enabled = scrollSnap.selected < scrollSnap.count - 1;
     }
 
     void OnLampClicked()
@@ -1895,15 +1895,15 @@ public class ColorScheme : MonoBehaviour
                 if (!currentEventSystem.currentSelectedGameObject)
                     continue;
 
-                ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+                ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
 
-                if (scrolSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
+                if (scrollSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
                 {
                     OnApplyLamp();
                 }
                 else
                 {
-                    scrolSnap.Select(currentEventSystem.currentSelectedGameObject);
+                    scrollSnap.Select(currentEventSystem.currentSelectedGameObject);
                 }
 
                 break;
@@ -1919,15 +1919,15 @@ public class ColorScheme : MonoBehaviour
             if (!currentEventSystem.currentSelectedGameObject)
                 return;
 
-            ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+            ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
 
-            if (scrolSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
+            if (scrollSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
             {
                 OnApplyLamp();
             }
             else
             {
-                scrolSnap.Select(currentEventSystem.currentSelectedGameObject);
+                scrollSnap.Select(currentEventSystem.currentSelectedGameObject);
             }
         }
     }
@@ -1946,13 +1946,13 @@ public class ColorScheme : MonoBehaviour
                 if (!currentEventSystem.currentSelectedGameObject)
                     continue;
 
-                ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+                ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
 
-                Lamp lamp = Settings.GetLampByPoster(scrolSnap.selectedObject.name);
+                Lamp lamp = Settings.GetLampByPoster(scrollSnap.selectedObject.name);
 
                 // For the centred box, free Like or Follow unlocks come first. Otherwise coins are
                 // required, and at least one lamp must still be locked.
-                if (scrolSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
+                if (scrollSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
                 {
                     if (Settings.UnlockForLike(lamp.name))
                     {
@@ -1971,13 +1971,13 @@ public class ColorScheme : MonoBehaviour
                     }
                     else
                     {
-                        iTween.ShakeRotation(scrolSnap.selectedObject, iTween.Hash("z", 5f, "time", 0.2f));
+                        iTween.ShakeRotation(scrollSnap.selectedObject, iTween.Hash("z", 5f, "time", 0.2f));
                         Sounds.PlayNoSound();
                     }
                 }
                 else
                 {
-                    scrolSnap.Select(currentEventSystem.currentSelectedGameObject);
+                    scrollSnap.Select(currentEventSystem.currentSelectedGameObject);
                 }
 
                 break;
@@ -1993,11 +1993,11 @@ public class ColorScheme : MonoBehaviour
             if (!currentEventSystem.currentSelectedGameObject)
                 return;
 
-            ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+            ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
 
-            Lamp lamp = Settings.GetLampByPoster(scrolSnap.selectedObject.name);
+            Lamp lamp = Settings.GetLampByPoster(scrollSnap.selectedObject.name);
 
-            if (scrolSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
+            if (scrollSnap.selectedObject == currentEventSystem.currentSelectedGameObject)
             {
                 if (Settings.UnlockForLike(lamp.name))
                 {
@@ -2016,13 +2016,13 @@ public class ColorScheme : MonoBehaviour
                 }
                 else
                 {
-                    iTween.ShakeRotation(scrolSnap.selectedObject, iTween.Hash("z", 5f, "time", 0.2f));
+                    iTween.ShakeRotation(scrollSnap.selectedObject, iTween.Hash("z", 5f, "time", 0.2f));
                     Sounds.PlayNoSound();
                 }
             }
             else
             {
-                scrolSnap.Select(currentEventSystem.currentSelectedGameObject);
+                scrollSnap.Select(currentEventSystem.currentSelectedGameObject);
             }
         }
     }
@@ -2112,9 +2112,9 @@ public class ColorScheme : MonoBehaviour
             }
         }
 
-        ScrollRectSnapping scrolSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
-        scrolSnap.onSelect = OnLampSelected;
+        ScrollRectSnapping scrollSnap = galeryPanel.GetComponentInChildren<ScrollRectSnapping>();
+        scrollSnap.onSelect = OnLampSelected;
         // Init runs after all items exist so the snapping sees the full list.
-        scrolSnap.Init();
+        scrollSnap.Init();
     }
 }

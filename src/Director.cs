@@ -300,7 +300,7 @@ public class Director : MonoBehaviour {
 		enabled = false;
 		firstTime = true;
 		
-		Sounds.PLayTitle();
+		Sounds.PlayTitle();
 
 		float delay = 0.2f;
 		StartCoroutine(SpawnLamp(delay));

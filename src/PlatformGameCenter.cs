@@ -42,7 +42,7 @@ public class PlatformGameCenter : BaseIOSFeaturePreview
 		
 		if(IsInitialized) 
 		{
-			StartCoroutine(GPSubmitAndShowLeaderaboad());
+			StartCoroutine(GPSubmitAndShowLeaderboard());
 			
 		} 
 		else 
@@ -51,7 +51,7 @@ public class PlatformGameCenter : BaseIOSFeaturePreview
 		}
 	}
 	
-	IEnumerator GPSubmitAndShowLeaderaboad()
+	IEnumerator GPSubmitAndShowLeaderboard()
 	{
 		yield return new WaitForSeconds(0.5f);
 		SA_Singleton<GooglePlayManager>.Instance.SubmitScoreById(leaderBoardNameAndroid, Settings.level);
@@ -110,7 +110,7 @@ public class PlatformGameCenter : BaseIOSFeaturePreview
 		}
 	}
 
-	 private void OnLeadrboardInfoLoaded(GK_LeaderboardResult result) {
+	 private void OnLeaderboardInfoLoaded(GK_LeaderboardResult result) {
 	 	if(result.IsSucceeded) {
 			GK_Score score = result.Leaderboard.GetCurrentPlayerScore(GK_TimeSpan.ALL_TIME, GK_CollectionType.GLOBAL);
 			// An equal stored score is submitted again.

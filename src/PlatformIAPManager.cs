@@ -52,13 +52,13 @@ public class PlatformIAPManager : MonoBehaviour {
 		
 		if(result.isSuccess) {
 			AndroidInAppPurchaseManager.instance.retrieveProducDetails ();
-			AndroidInAppPurchaseManager.ActionRetrieveProducsFinished  += OnRetriveProductsFinised;
+			AndroidInAppPurchaseManager.ActionRetrieveProducsFinished  += OnRetrieveProductsFinished;
 		} else {
 		}
 	}
 
-	private static void OnRetriveProductsFinised(BillingResult result) {
-		AndroidInAppPurchaseManager.ActionRetrieveProducsFinished  -= OnRetriveProductsFinised;
+	private static void OnRetrieveProductsFinished(BillingResult result) {
+		AndroidInAppPurchaseManager.ActionRetrieveProducsFinished  -= OnRetrieveProductsFinished;
 		
 		if (result.isSuccess) {
 			// products retrieved

@@ -125,15 +125,15 @@ public class Settings : MonoBehaviour
     {
         int         randomCountMin;
         int         randomCountMax;
-        float       fastProbabilty;
+        float       fastProbability;
         RandomSeed  speedRandom = new RandomSeed(); 
         RandomSeed  delayRandom = new RandomSeed(); 
 
-        public FeedRandom(int countMin, int countMax, float fastProbabilty)
+        public FeedRandom(int countMin, int countMax, float fastProbability)
         {
             this.randomCountMin = countMin;
             this.randomCountMax = countMax;
-            this.fastProbabilty = fastProbabilty;
+            this.fastProbability = fastProbability;
         }
 
         public override void Feed(List<SocketPair> seq)
@@ -151,7 +151,7 @@ public class Settings : MonoBehaviour
             // A fast socket right after a slow one gets afterSlowDelay added, so the faster one
             // does not close in on the slower one.
             bool lastSlow = seq.Count > 0 ? seq[seq.Count - 1].slow : false;
-            var fast = speedRandom.value < fastProbabilty;
+            var fast = speedRandom.value < fastProbability;
 
             if (fast)
             {
@@ -206,7 +206,7 @@ public class Settings : MonoBehaviour
 
     static List<FeedAlgoSequence> algoSeqs  = null;
     static List<FeedAlgoSequence> startingAlgoSeq  = null;
-    static List<FeedAlgoSequence> contueAlgoSeq  = null;
+    static List<FeedAlgoSequence> continueAlgoSeq  = null;
     static RandomSeed algoRandom;
 
     /// <summary>
@@ -222,7 +222,7 @@ public class Settings : MonoBehaviour
 
             algoSeqs = new List<FeedAlgoSequence>();
             startingAlgoSeq = new List<FeedAlgoSequence>();
-            contueAlgoSeq = new List<FeedAlgoSequence>();
+            continueAlgoSeq = new List<FeedAlgoSequence>();
 
             var seq1 = new FeedAlgoSequence();
             seq1.algoSequence.Add(new FeedRandom(1, 1, 0));
@@ -230,7 +230,7 @@ public class Settings : MonoBehaviour
 
             seq1 = new FeedAlgoSequence();
             seq1.algoSequence.Add(new FeedRandom(2, 3, 0.5f));
-            contueAlgoSeq.Add(seq1);
+            continueAlgoSeq.Add(seq1);
 
             seq1 = new FeedAlgoSequence();
             seq1.algoSequence.Add(new FeedStream(streams, 1.2f));
@@ -242,7 +242,7 @@ public class Settings : MonoBehaviour
         if (level <= tutorialLevels)
             useSeq = startingAlgoSeq;
         else if (level <= tutorial2Levels)
-            useSeq = contueAlgoSeq;
+            useSeq = continueAlgoSeq;
 
         level *= 2;
         level += 10;

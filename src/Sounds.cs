@@ -144,7 +144,7 @@ public class Sounds : MonoBehaviour
 		Play(instance.src4, instance.forkRestart, false, instance.forkRestartSettings.volume, instance.forkRestartSettings.pitch);
 	}
 
-	public static void PLayTitle()
+	public static void PlayTitle()
 	{
 		// The integer Random.Range excludes its upper bound, so any index from 0 to Length-1 can
 		// be picked. An empty array throws.

@@ -257,10 +257,10 @@ public class TelbetorCrossPromo : MonoBehaviour
         {
             StopCoroutine(loadURLEnumerator);
         }
-        loadURLEnumerator = StartCoroutine(OnpenURLCoroutine());
+        loadURLEnumerator = StartCoroutine(OpenURLCoroutine());
     }
 
-    private IEnumerator OnpenURLCoroutine()
+    private IEnumerator OpenURLCoroutine()
     {
         Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Small);
         Handheld.StartActivityIndicator();
