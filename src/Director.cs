@@ -149,7 +149,7 @@ public class Director : MonoBehaviour {
 			// way as sequence delays.
 			if (socketSequenceIndex >= socketSequence.Length)
 			{
-				return 0.100f * socketDelayMultiplier;
+				return socketDelayMin * socketDelayMultiplier;
 			}
 			return socketSequence[socketSequenceIndex].delay * socketDelayMultiplier;
 		}
@@ -458,7 +458,6 @@ public class Director : MonoBehaviour {
 		{
 			if (s != null)
 			{
-				Vector3 tPos = s.to;
 				iTween[] tweens = s.gameObject.GetComponents<iTween>();
 				foreach (iTween tween in tweens)
 				{
@@ -474,10 +473,6 @@ public class Director : MonoBehaviour {
 	private IEnumerator DismissSocketByRef(Socket socketRef, bool spawnNew, float extraDelay = 0f, bool afterReviwe = false)
 	{
 		Vector3 tPos = Vector3.zero;		
-		if (socketRef != null)
-		{
-			tPos = socketRef.to;
-		}
 		sockets.Remove(socketRef);
 
 		if (fork != null)
@@ -511,10 +506,6 @@ public class Director : MonoBehaviour {
 		
 		foreach (Socket s in sockets)
 		{
-			if (s != null)
-			{
-				tPos = s.to;
-			}
 			if (s != null)
 			{
 				Destroy(s.gameObject);
@@ -865,8 +856,7 @@ public class Director : MonoBehaviour {
 					forceForkIndex = first ? 2 : 0;
 					lastForkIndex = forceForkIndex;
 					
-					Vector3 posFrom = Vector3.zero;
-					posFrom = fork.transform.position;
+					Vector3 posFrom = fork.transform.position;
 					Vector3 pos = forkPoints[forceForkIndex].position;
 					posFrom.x = pos.x;
 					iTween.MoveTo(fork.gameObject, iTween.Hash("position", posFrom, "time", 0.5f, "easetype", moveAlongForkEaseType));

@@ -110,8 +110,7 @@ public class Lamp : MonoBehaviour {
     /// </summary>
     void SetMaterialAlpha(GameObject obj, float alpha)
     {
-        Color color;
-        color = obj.GetComponent<SpriteRenderer>().material.color;
+        Color color = obj.GetComponent<SpriteRenderer>().material.color;
         color.a = alpha;
         obj.GetComponent<SpriteRenderer>().material.color = color;
     }
@@ -285,13 +284,11 @@ public class Lamp : MonoBehaviour {
 
         // The glow starts at 0.1 and grows to scaleMax within 0.1 s.
         glowOn.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
-        Color color = glowOn.GetComponent<SpriteRenderer>().color;
         // The tints start at their targets, so the drift in Update begins with no gap.
-        color = glowColor;
+        Color color = glowColor;
         color.a = 1.0f;
         glowOn.GetComponent<SpriteRenderer>().color = color;
 
-        color = bottomFogOn.GetComponent<SpriteRenderer>().color;
         color = fogColor;
         color.a = 1.0f;
         bottomFogOn.GetComponent<SpriteRenderer>().color = color;

@@ -155,7 +155,7 @@ public class Settings : MonoBehaviour
 
             if (fast)
             {
-                var delay = (extraDelay) + delaysFast[delayRandom.Range(0, delaysFast.Length)];
+                var delay = extraDelay + delaysFast[delayRandom.Range(0, delaysFast.Length)];
 
                 if (lastSlow) delay += Settings.afterSlowDelay;
 
@@ -163,7 +163,7 @@ public class Settings : MonoBehaviour
             }
             else
             {
-                var delay = (extraDelay) + delaysSlow[delayRandom.Range(0, delaysSlow.Length)];
+                var delay = extraDelay + delaysSlow[delayRandom.Range(0, delaysSlow.Length)];
 
                 seq.Add(new SocketPair(slowSpeed, delay));
             }
@@ -188,16 +188,14 @@ public class Settings : MonoBehaviour
             // Each feed picks one whole stream; x is its base delay and y the chance of a fast
             // socket (0 always slow, 1 always fast, 0.5 either).
             var stream = streamDelays[otherRandom.Range(0, streamDelays.Length)];
-            var count = stream.Length;
-
-            for (var i = 0; i < count && i < stream.Length; ++i)
+            for (var i = 0; i < stream.Length; ++i)
             {
                 var fast = speedRandom.value < stream[i].y;
                 var lastSlow = seq.Count > 0 ? seq[seq.Count - 1].slow : false;
                 // Only the first entry keeps its delay unscaled; the rest are stretched by
                 // delayMult, e.g. 0.25 * 1.2 = 0.3 seconds.
                 var k = (i == 0) ? 1.0f : delayMult;
-                var extraDelay = ((fast && lastSlow)) ? Settings.afterSlowDelay : 0;
+                var extraDelay = (fast && lastSlow) ? Settings.afterSlowDelay : 0;
 
                 seq.Add(new SocketPair(fast ? fastSpeed : slowSpeed, stream[i].x * k + extraDelay));
             }

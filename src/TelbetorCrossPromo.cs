@@ -100,8 +100,7 @@ public class TelbetorCrossPromo : MonoBehaviour
                 if (!string.IsNullOrEmpty(temp))
                 {
                     string[] separator = new string[] { "\n" };
-                    string[] splited;
-                    splited = temp.Split(separator, StringSplitOptions.None);
+                    string[] splited = temp.Split(separator, StringSplitOptions.None);
                     for (int i = 0; i < splited.Length; i++)
                     {
                         displays.Add(JsonUtility.FromJson<PromoDisplays>(splited[i]));
