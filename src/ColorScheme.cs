@@ -572,9 +572,9 @@ public class ColorScheme : MonoBehaviour
 
                 if (unlockedLampPoster != null)
                 {
-                    Button.ButtonClickedEvent scr = new Button.ButtonClickedEvent();
-                    scr.AddListener(OnShowUnlock);
-                    board.GetComponentInChildren<Button>().onClick = scr;
+                    Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+                    clickEvent.AddListener(OnShowUnlock);
+                    board.GetComponentInChildren<Button>().onClick = clickEvent;
                 }
             }
         }
@@ -840,9 +840,9 @@ public class ColorScheme : MonoBehaviour
 
             if (unlockedLampPoster != null)
             {
-                Button.ButtonClickedEvent scr = new Button.ButtonClickedEvent();
-                scr.AddListener(OnShowUnlock);
-                board.GetComponentInChildren<Button>().onClick = scr;
+                Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+                clickEvent.AddListener(OnShowUnlock);
+                board.GetComponentInChildren<Button>().onClick = clickEvent;
             }
         }
 
@@ -1009,9 +1009,9 @@ public class ColorScheme : MonoBehaviour
 
             if (unlockedLampPoster != null)
             {
-                Button.ButtonClickedEvent scr = new Button.ButtonClickedEvent();
-                scr.AddListener(OnShowUnlock);
-                board.GetComponentInChildren<Button>().onClick = scr;
+                Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+                clickEvent.AddListener(OnShowUnlock);
+                board.GetComponentInChildren<Button>().onClick = clickEvent;
             }
         }
 
@@ -1307,10 +1307,10 @@ public class ColorScheme : MonoBehaviour
 
     public void OnMoveTween()
     {
-        ScaleTween si = GameObject.FindGameObjectWithTag("PostBox").GetComponent<ScaleTween>();
+        ScaleTween postBoxScale = GameObject.FindGameObjectWithTag("PostBox").GetComponent<ScaleTween>();
 
-        si.enabled = true;
-        si.onStartListener = gameObject;
+        postBoxScale.enabled = true;
+        postBoxScale.onStartListener = gameObject;
 
         // Reads unlockedLampPoster before clearing it. SelectLamp(true) then shows the new lamp
         // with its justUnlocked flag set.
@@ -2068,9 +2068,9 @@ public class ColorScheme : MonoBehaviour
             go.transform.SetParent(layout.transform);
             go.transform.localScale = Vector3.one;
 
-            Button.ButtonClickedEvent scr = new Button.ButtonClickedEvent();
-            scr.AddListener(OnLampClicked);
-            go.GetComponent<UnityEngine.UI.Button>().onClick = scr;
+            Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+            clickEvent.AddListener(OnLampClicked);
+            go.GetComponent<UnityEngine.UI.Button>().onClick = clickEvent;
         }
 
         for (int i = 0; i < Settings.instance.allLamps.Length; i++)
@@ -2084,17 +2084,17 @@ public class ColorScheme : MonoBehaviour
                 go.name = Settings.instance.allLamps[i].poster.name;
                 go.transform.localScale = Vector3.one;
 
-                Button.ButtonClickedEvent scr = new Button.ButtonClickedEvent();
-                scr.AddListener(OnUnlockLampClicked);
+                Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+                clickEvent.AddListener(OnUnlockLampClicked);
 
                 // Box prefabs carry the Button either on the root or on a child.
                 if (go.GetComponent<Button>() != null)
                 {
-                    go.GetComponent<Button>().onClick = scr;
+                    go.GetComponent<Button>().onClick = clickEvent;
                 }
                 else
                 {
-                    go.GetComponentInChildren<Button>().onClick = scr;
+                    go.GetComponentInChildren<Button>().onClick = clickEvent;
                 }
 
                 if (Settings.UnlockForFollow(Settings.instance.allLamps[i].name))
