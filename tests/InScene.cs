@@ -1,5 +1,5 @@
-// In-process scene for jobs 21-25 and the rules: the game keeps static state, so these tests run
-// one at a time in one collection, each on a freshly loaded scene with its own data folder.
+// In-process scene for the scene's own jobs and the rules: the game keeps static state, so these
+// tests run one at a time in one collection, each on a freshly loaded scene with its own data folder.
 using System;
 using System.Collections;
 using System.IO;

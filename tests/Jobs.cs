@@ -1,4 +1,4 @@
-// One test a job of the start program (jobs 1-20), each in a process and --data folder of its own.
+// One test a job of the start program, each in a process and --data folder of its own.
 using System.Linq;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// The rules the jobs rest on, checked on the loaded scene (issue 7's list).
+// The rules the jobs rest on, checked on the loaded scene.
 using System;
 using System.Collections;
 using System.Collections.Generic;

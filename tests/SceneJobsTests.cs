@@ -1,4 +1,4 @@
-// Jobs 21-25: components and calls that the scene's objects use, on the scene the host builds.
+// Components and calls that the scene's objects use, on the scene the host builds.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -32,7 +32,7 @@ public class SceneJobsTests : InScene
     static int Count(string name) { return Engine.SceneObjects().Count(g => g.name == name); }
 
     [Fact]
-    public void Job21_BannersAppearAndHideWithTheirTweens()
+    public void BannersAppearAndHideWithTheirTweens()
     {
         GameObject root = Find("BannerRoot");
         Assert.False(root.activeSelf);
@@ -65,7 +65,7 @@ public class SceneJobsTests : InScene
     }
 
     [Fact]
-    public void Job22_CrossPromoFadesInCountsDisplaysOpensAndCloses()
+    public void CrossPromoFadesInCountsDisplaysOpensAndCloses()
     {
         Promo.List = "<apps><app><id>jelly</id><repeat>2</repeat><image>http://promo.example/img.png</image><package>http://store.example/x</package></app></apps>";
         Engine.Load(Scene.Build);
@@ -105,7 +105,7 @@ public class SceneJobsTests : InScene
     }
 
     [Fact]
-    public void Job23_TweenComponentsAnimateAndReport()
+    public void TweenComponentsAnimateAndReport()
     {
         Listener l = NewListener();
         GameObject spark = Make("Spark");
@@ -192,7 +192,7 @@ public class SceneJobsTests : InScene
     }
 
     [Fact]
-    public void Job24_PostBoxStatesSpawnTheEffectAndOpen()
+    public void PostBoxStatesSpawnTheEffectAndOpen()
     {
         Animator animator = ColorScheme.currentScheme.postboxGO.GetComponent<Animator>();
         PostBoxOpenState open = (PostBoxOpenState)animator.states["open_b"][0];
@@ -221,7 +221,7 @@ public class SceneJobsTests : InScene
     }
 
     [Fact]
-    public void Job25_AdsShowThroughTheSdkUnlessDisabled()
+    public void AdsShowThroughTheSdkUnlessDisabled()
     {
         PlatformAdsManager ads = PlatformAdsManager.This;
         Listener l = NewListener();
@@ -256,7 +256,7 @@ public class SceneJobsTests : InScene
     }
 
     [Fact]
-    public void Job14_AnOwnedRemoveAdsProductAtStartHidesTheBanner()
+    public void AnOwnedRemoveAdsProductAtStartHidesTheBanner()
     {
         Set(typeof(PlatformIAPManager), "IsInitialized", false);
         AndroidInAppPurchaseManager.instance.inventory.MarkPurchased("remove_ads");
